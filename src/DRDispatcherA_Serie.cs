@@ -195,6 +195,9 @@ namespace DRAVEVIO.PCM.DRCON
                         throw new PCMToolException("Communication error!");
 
                     case ParameterJobStatus.JobDone:
+                        // The memory is cleared: the caller waits for the ready event.
+                        if (PCMDRJobReadyEventHandler != null)
+                            PCMDRJobReadyEventHandler(DRJobStatus.jobFinish);
                         break;
 
                     default:
@@ -621,11 +624,10 @@ namespace DRAVEVIO.PCM.DRCON
                 mask = 0xFFFF;
                 acch = -1;
                 dcch = -1;
-                // Scans bits from 15 down to 0; the shift is applied to the whole masked word, so
-                // any bit at or above cnt makes the test true, and the last hit wins. For example
-                // tch 0x0010 sets dcch to 4 and, since bits 3..0 also pass, acch ends at 0.
+                // Scans bits from 15 down to 0, testing bit cnt alone, and the last hit wins. For
+                // example tch 0x0010 sets dcch to 4 and leaves acch at -1.
                 for (cnt = 15; cnt > -1; cnt--)
-                    if ((((int)mask & (int)tch) >> cnt) != 0)
+                    if (((((int)mask & (int)tch) >> cnt) & 1) != 0)
                     {
                         // Bit positions above 3 are treated as digital channels and positions 0..3
                         // as analog channels.
@@ -1013,22 +1015,17 @@ namespace DRAVEVIO.PCM.DRCON
         {
             if (status == ParameterJobStatus.JobDone)
             {
-                // data[5] is 000M016, the number of recordings; with zero the table is not filled
-                // and later lookups in readInformation fail.
-                if (int.Parse((string)data[5].Value) != 0)
+                // The table is filled even with zero recordings (data[5], 000M016), so that
+                // readInformation returns an empty table.
+                for (int cnt = 0; cnt < data.Length; cnt++)
                 {
-                    for (int cnt = 0; cnt < data.Length; cnt++)
-                    {
-                        // Values are stored by parameter name, so a later read overwrites earlier
-                        // values.
-                        if (!parameterTable.ContainsKey(data[cnt].Name))
-                            parameterTable.Add(data[cnt].Name, data[cnt].Value);
-                        else
-                            parameterTable[data[cnt].Name] = data[cnt].Value;
-                    }
+                    // Values are stored by parameter name, so a later read overwrites earlier
+                    // values.
+                    if (!parameterTable.ContainsKey(data[cnt].Name))
+                        parameterTable.Add(data[cnt].Name, data[cnt].Value);
+                    else
+                        parameterTable[data[cnt].Name] = data[cnt].Value;
                 }
-                else
-                    sendStatus(DRJobStatus.jobError);
             }
             else
                 sendStatus(DRJobStatus.jobCanceled);

@@ -277,6 +277,15 @@ namespace DRAVEVIO.PCM.DRCON
 
 			drColumn.DataType = System.Type.GetType("System.String");
 			drColumn.AllowDBNull = true;
+			drColumn.Caption = "IED Number";
+			drColumn.ColumnName = "IEDnumber";
+			drColumn.DefaultValue = "No-value";
+			dataTable.Columns.Add(drColumn);
+
+			drColumn = new DataColumn();
+
+			drColumn.DataType = System.Type.GetType("System.String");
+			drColumn.AllowDBNull = true;
 			drColumn.Caption = "IED Name";
 			drColumn.ColumnName = "IEDname";
 			drColumn.DefaultValue = "No-value";
