@@ -170,6 +170,27 @@ namespace DRAVEVIO.PCM.DRCON.Tests
 		}
 
 		[Fact]
+		public void ClearLEDsAndMapFileAreNotOfferedByThisRelay()
+		{
+			Connect();
+			Assert.False(dispatcher.IsClearLEDsPossible(ied));
+			Assert.False(dispatcher.IsMapFileAvailable(ied));
+			Assert.Null(dispatcher.GetMapFile(ied));
+		}
+
+		[Fact]
+		public void DisposeLetsGoOfTheInnerDispatcherAndTheHandlers()
+		{
+			Connect();
+			((IDisposable)dispatcher).Dispose();
+			bool possiblyMore = false;
+			Assert.Equal(-1, dispatcher.GetNumberOfRecordings(ied, ref possiblyMore));
+			dispatcher.DeleteRecordings(ied);
+			Assert.Empty(events);
+			Assert.Equal("1", relay.Read("000M016"));
+		}
+
+		[Fact]
 		public void ARelayLackingAVariableIsACommunicationError()
 		{
 			Connect("-000M016");
