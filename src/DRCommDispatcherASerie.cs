@@ -130,13 +130,16 @@ namespace DRAVEVIO.PCM.DRCON
 					/* 2.0.34: addition for multiple file upload (per single file instead of a directory)*/
 				else if (drJobType == DRJobType.UploadRecordingNext)
 				{
-					// Unlike the other branches, this one does not check onUploadIEDRecording for
-					// null. The second call, with a null id, tells the listener that the sequence
-					// is finished.
+					// Unlike the other branches, this one ends the session even with no listener.
+					// The second call, with a null id, tells the listener that the sequence is
+					// finished.
 					state.CommunicationWrapper.EndSession();
 					endSessionCalled = true;
-					onUploadIEDRecording(state.NavigatorStructureObject, activeDRDispatcher.ActiveRecordID);
-					onUploadIEDRecording(state.NavigatorStructureObject, null);
+					if (onUploadIEDRecording != null)
+					{
+						onUploadIEDRecording(state.NavigatorStructureObject, activeDRDispatcher.ActiveRecordID);
+						onUploadIEDRecording(state.NavigatorStructureObject, null);
+					}
 				}
 			}
 		}
@@ -385,11 +388,10 @@ namespace DRAVEVIO.PCM.DRCON
 
 					if ( (strSavePath != null) && !strSavePath.Equals(""))
 					{
-						// GetAttributes throws if the path does not exist, and that exception is
-						// wrapped as a PCMToolException. An existing directory is used as the
-						// target folder; any other path is split into a folder and a file name.
-						FileAttributes f = File.GetAttributes(strSavePath);
-						if ((f & FileAttributes.Directory) == FileAttributes.Directory)
+						// An existing directory is used as the target folder; any other path, a
+						// file that does not exist yet included, is split into a folder and a
+						// file name.
+						if (Directory.Exists(strSavePath))
 						{
 							activeDRDispatcher.RecordingPath = strSavePath;
 							activeDRDispatcher.RecordingName = "";
@@ -435,8 +437,7 @@ namespace DRAVEVIO.PCM.DRCON
 
 					if ( (strSavePath != null) && !strSavePath.Equals(""))
 					{
-						FileAttributes f = File.GetAttributes(strSavePath);
-						if ((f & FileAttributes.Directory) == FileAttributes.Directory)
+						if (Directory.Exists(strSavePath))
 						{
 							activeDRDispatcher.RecordingPath = strSavePath;
 							activeDRDispatcher.RecordingName = "";

@@ -730,9 +730,10 @@ namespace DRAVEVIO.PCM.DRCON
             sampleLines++;
             Int32 analogValue;
             System.Globalization.NumberFormatInfo provider = new System.Globalization.NumberFormatInfo();
-            // Positions 0..3 are analog samples scaled by channelConstant; position 4 is the
-            // digital byte.
-            if (channelCounter < 4)
+            // Positions 0..3 are analog samples scaled by channelConstant, which holds one entry
+            // per active analog channel, so positions beyond those are skipped; position 4 is
+            // the digital byte.
+            if (channelCounter < realACount)
             {
                 switch (dataFormat)
                 {
@@ -751,7 +752,7 @@ namespace DRAVEVIO.PCM.DRCON
                         break;
                 }
             }
-            else
+            else if (channelCounter == 4)
             {                
                 decodeDigitalSample((int)(Int16.Parse(str, NumberStyles.HexNumber)));
             }

@@ -145,12 +145,37 @@ namespace DRAVEVIO.PCM.DRCON.Tests
 		}
 
 		[Fact]
-		public void UploadOfSelectedRecordingsReportsOnce()
+		public void UploadWithFewerThanFourAnalogChannelsKeepsTheirSamplesOnly()
+		{
+			Connect("000M013=3");
+			dispatcher.UploadIEDRecordings(ied, folder);
+
+			Assert.Equal("4,2A,2D", File.ReadAllLines(Path.Combine(folder, "DR01_20260101_000001.cfg"))[1]);
+			Assert.Equal(new[] { "1,0,28,57,0,0", "2,1000,453,905,1,1" },
+				File.ReadAllLines(Path.Combine(folder, "DR01_20260101_000001.dat")));
+		}
+
+		[Fact]
+		public void UploadWithNoUploadListenerStillSavesAndDeletes()
 		{
 			Connect();
-			dispatcher.UploadIEDRecordings(ied, new ArrayList { 1 }, folder);
+			dispatcher = new DRCommDispatcherASerie();
+			dispatcher.onDeleteRecording += nso => events.Add("delete " + nso.Caption);
+			dispatcher.UploadIEDRecordings(ied, folder);
 
-			Assert.Equal(2, File.ReadAllLines(Path.Combine(folder, "DR01_20260101_000001.dat")).Length);
+			Assert.True(File.Exists(Path.Combine(folder, "DR01_20260101_000001.dat")));
+			Assert.Equal(new[] { "delete Bay 3" }, events);
+		}
+
+		[Theory]
+		[InlineData("", "DR01_20260101_000001.dat")]
+		[InlineData("selected.cfg", "selected.dat")]
+		public void UploadOfSelectedRecordingsReportsOnce(string target, string saved)
+		{
+			Connect();
+			dispatcher.UploadIEDRecordings(ied, new ArrayList { 1 }, Path.Combine(folder, target));
+
+			Assert.Equal(2, File.ReadAllLines(Path.Combine(folder, saved)).Length);
 			Assert.Equal(new[] { "upload Bay 3 1", "delete Bay 3" }, events);
 		}
 
@@ -198,10 +223,20 @@ namespace DRAVEVIO.PCM.DRCON.Tests
 		}
 
 		[Fact]
-		public void UploadToAMissingPathFailsAndKeepsTheRecording()
+		public void UploadToANewFileNameSavesUnderThatName()
 		{
 			Connect();
-			Assert.Throws<PCMToolException>(() => dispatcher.UploadIEDRecordings(ied, Path.Combine(folder, "missing")));
+			dispatcher.UploadIEDRecordings(ied, Path.Combine(folder, "feeder.cfg"));
+
+			Assert.Equal(2, File.ReadAllLines(Path.Combine(folder, "feeder.dat")).Length);
+			Assert.Equal(0, Count());
+		}
+
+		[Fact]
+		public void UploadIntoAMissingFolderFailsAndKeepsTheRecording()
+		{
+			Connect();
+			Assert.Throws<PCMToolException>(() => dispatcher.UploadIEDRecordings(ied, Path.Combine(folder, "missing", "feeder")));
 			Assert.Empty(events);
 			Assert.Equal(1, Count());
 		}
