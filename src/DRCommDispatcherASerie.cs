@@ -228,11 +228,17 @@ namespace DRAVEVIO.PCM.DRCON
 
 					setupCommunication();
 					state.NavigatorStructureObject = nsoSelectedObject;
-					// Synchronous queries begin and end their session within the call. If the call
-					// in between throws, EndSession is skipped and the session stays open.
+					// Synchronous queries begin and end their session within the call, also when
+					// the call in between throws.
 					state.CommunicationWrapper.BeginSession(nsoSelectedObject, "127.0.0.1", "DRCommDispatcher", uname);
-					dRCount = activeDRDispatcher.GetNumberOfRecordings(state, ref boolPossiblyMore);
-					state.CommunicationWrapper.EndSession();
+					try
+					{
+						dRCount = activeDRDispatcher.GetNumberOfRecordings(state, ref boolPossiblyMore);
+					}
+					finally
+					{
+						state.CommunicationWrapper.EndSession();
+					}
 
 				}
 				catch (System.Exception e)
@@ -256,8 +262,14 @@ namespace DRAVEVIO.PCM.DRCON
 					setupCommunication();
 					state.NavigatorStructureObject = nsoSelectedObject;
 					state.CommunicationWrapper.BeginSession(nsoSelectedObject, "127.0.0.1", "DRCommDispatcher", uname);
-					drData = activeDRDispatcher.GetAvailableRecordingsData(state);
-					state.CommunicationWrapper.EndSession();
+					try
+					{
+						drData = activeDRDispatcher.GetAvailableRecordingsData(state);
+					}
+					finally
+					{
+						state.CommunicationWrapper.EndSession();
+					}
 
 				}
 				catch (System.Exception e)

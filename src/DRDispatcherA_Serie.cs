@@ -716,7 +716,7 @@ namespace DRAVEVIO.PCM.DRCON
         {            
             if (!this.stopRequest)
             {
-                pdata[0] = this.currentParameter;
+                pdata = new PCMParameterDescription[] { this.currentParameter };
                 cw.StartParameterReadJob(pdata, ParameterJobControl.JobWaitingForCompletion);
             }
             else
@@ -1163,6 +1163,7 @@ namespace DRAVEVIO.PCM.DRCON
 
         protected virtual void remoteTriggeringReady(ParameterJobStatus status, PCMParameterDescription[] data)
         {
+            jobStatus = status;
             if (status == ParameterJobStatus.JobDone)
                 sendStatus(DRJobStatus.jobFinish);            
             else
@@ -1182,6 +1183,9 @@ namespace DRAVEVIO.PCM.DRCON
             channelConstant = null;
             parameterTable = null;
             header = null;
+            readEvent?.Close();
+            writeEvent?.Close();
+            fileEvent?.Close();
             readEvent = null;
             writeEvent = null;            
             headerFile = null;
