@@ -130,27 +130,27 @@ namespace DRAVEVIO.PCM.DRCON
 		{
 			//Time to parse the header to find our variables
 			BinaryReader br = new BinaryReader(new MemoryStream(fd.Bytes,0,fd.Bytes.Length));
-			Int16 unused = br.ReadInt16();
+			br.ReadInt16();
 			// NetworkToHostOrder swaps the big-endian 16-bit value into host order before storing
 			// it.
 			analogChannelTriggering = IPAddress.NetworkToHostOrder(br.ReadInt16());
-			unused = br.ReadInt16();
+			br.ReadInt16();
 			digitalChannelTriggering = IPAddress.NetworkToHostOrder(br.ReadInt16());
-			unused = br.ReadInt16();
-			byte unusedByte = br.ReadByte();
+			br.ReadInt16();
+			br.ReadByte();
 			// Only bit 0 of this byte marks an external trigger; the other bits are ignored.
 			miscTriggering = br.ReadByte() & 0x0001;
 			triggeringExternal = -1;
 			if (miscTriggering != 0)
 				TriggeringExternal = 1;
-			unused = br.ReadInt16();
+			br.ReadInt16();
 			taskSamples = IPAddress.NetworkToHostOrder(br.ReadInt16());
-			unused = br.ReadInt16();
+			br.ReadInt16();
 			triggeringPoint = IPAddress.NetworkToHostOrder(br.ReadInt16());
-			unused = br.ReadInt16();
+			br.ReadInt16();
 			recordingLength = IPAddress.NetworkToHostOrder(br.ReadInt16());
-			unused = br.ReadInt16();
-			unusedByte = br.ReadByte();
+			br.ReadInt16();
+			br.ReadByte();
 			extensionRecording = (br.ReadByte() & 0x0001);
 			triggerPoint = new TimeStamp();
 			// The masks keep only the bits each field may use: 5 for hour, 6 for minutes.
@@ -160,16 +160,16 @@ namespace DRAVEVIO.PCM.DRCON
 			// The cast to ushort keeps values above 32767 positive. Example: 45250 ms becomes
 			// 45.25 seconds below.
 			ushort millisecs = (ushort)IPAddress.NetworkToHostOrder(br.ReadInt16());      
-			triggerPoint.Seconds = (decimal)millisecs;       
-			triggerPoint.Seconds = triggerPoint.Seconds/(decimal)1000;
+			triggerPoint.Seconds = millisecs;       
+			triggerPoint.Seconds = triggerPoint.Seconds/1000;
 
-			unusedByte = br.ReadByte();
+			br.ReadByte();
 			// The year is stored as a 7-bit offset from 2000, so 24 gives 2024 and the range ends
 			// at 2127.
 			triggerPoint.Year = (br.ReadByte() & 0x7F) + 2000;
 			triggerPoint.Month = br.ReadByte() & 0x0F;
 			triggerPoint.Day = br.ReadByte() & 0x1F;
-			unused = br.ReadInt16();
+			br.ReadInt16();
 			usedAnalogChannels =  IPAddress.NetworkToHostOrder(br.ReadInt16());
 		}
 	}

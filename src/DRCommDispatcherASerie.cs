@@ -317,7 +317,7 @@ namespace DRAVEVIO.PCM.DRCON
 					// set it back to true.
 					endSessionCalled = false;
 					drJobType = DRJobType.ManualTrig;
-					activeDRDispatcher.ExecuteManualTrig(state);; 
+					activeDRDispatcher.ExecuteManualTrig(state);
 				}
 				catch (System.Exception e)
 				{
@@ -420,7 +420,7 @@ namespace DRAVEVIO.PCM.DRCON
 
 					setupCommunication();
 					state.NavigatorStructureObject = nsoSelectedObject;
-					PCMReservationInfo reservationInfo = state.CommunicationWrapper.BeginSession(nsoSelectedObject, "127.0.0.1", "DRCommDispatcher", uname);
+					state.CommunicationWrapper.BeginSession(nsoSelectedObject, "127.0.0.1", "DRCommDispatcher", uname);
 				
 					activeDRDispatcher.PCMDRJobReadyEventHandler = new PCMDRJobReadyEvent(this.JobReadyEventHandler);
 					activeDRDispatcher.PCMDRJobStatusEventHandler = new PCMDRJobStatusEvent(this.JobStatusHandler);
@@ -466,7 +466,7 @@ namespace DRAVEVIO.PCM.DRCON
 
 					setupCommunication();
 					state.NavigatorStructureObject = nsoSelectedObject;
-					PCMReservationInfo reservationInfo = state.CommunicationWrapper.BeginSession(nsoSelectedObject, "127.0.0.1", "DRCommDispatcher", uname);
+					state.CommunicationWrapper.BeginSession(nsoSelectedObject, "127.0.0.1", "DRCommDispatcher", uname);
 				
 					activeDRDispatcher.PCMDRJobReadyEventHandler = new PCMDRJobReadyEvent(this.JobReadyEventHandler);
 					activeDRDispatcher.PCMDRJobStatusEventHandler = new PCMDRJobStatusEvent(this.JobStatusHandler);

@@ -424,7 +424,6 @@ namespace DRAVEVIO.PCM.DRCON
             IPCMNavigatorStructureObject station;
             try
             {
-                station = null;
                 if ((station = GetParentNso(state.NavigatorStructureObject, DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.SubstationConfig)) != null)
                     td = station.Caption;
             }
@@ -435,7 +434,6 @@ namespace DRAVEVIO.PCM.DRCON
             IPCMNavigatorStructureObject iedMP;
             try
             {
-                iedMP = null;
                 if ((iedMP = GetParentNso(state.NavigatorStructureObject, DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.IEDMP200MConfig)) != null)
                     td = iedMP.Caption;
                 if (td == "EMPTY")
@@ -458,7 +456,7 @@ namespace DRAVEVIO.PCM.DRCON
         protected void readInformationReady(ParameterJobStatus status, PCMParameterDescription[] data)
         {            
             decodeInformation(parameterTable["000V248"].ToString());
-            comtrade.LineFrequency = (double)int.Parse(parameterTable["000M019"].ToString());
+            comtrade.LineFrequency = int.Parse(parameterTable["000M019"].ToString());
             comtrade.StationName = parameterTable["000M020"].ToString();
             comtrade.DeviceID = parameterTable["000M018"].ToString();
             comtrade.AddSamplingRate(double.Parse(parameterTable["000M015"].ToString()));
@@ -501,7 +499,7 @@ namespace DRAVEVIO.PCM.DRCON
             // parameters: scaling, name and scale/unit.
             for (int k = 0; k < a.Length; k++)
             {
-                a[k] = (Int32)t & m[k];
+                a[k] = t & m[k];
                 if (a[k] > 0)
                     parameterCount += 3;
             }
@@ -515,7 +513,7 @@ namespace DRAVEVIO.PCM.DRCON
             // All eight bits of dCount select digital channels, one name parameter each.
             for (int k = 0; k < d.Length; k++)
             {
-                d[k] = (Int32)t & m[k];
+                d[k] = t & m[k];
                 if (d[k] > 0)
                     parameterCount += 1;
             }
@@ -627,7 +625,7 @@ namespace DRAVEVIO.PCM.DRCON
                 // Scans bits from 15 down to 0, testing bit cnt alone, and the last hit wins. For
                 // example tch 0x0010 sets dcch to 4 and leaves acch at -1.
                 for (cnt = 15; cnt > -1; cnt--)
-                    if (((((int)mask & (int)tch) >> cnt) & 1) != 0)
+                    if ((((mask & tch) >> cnt) & 1) != 0)
                     {
                         // Bit positions above 3 are treated as digital channels and positions 0..3
                         // as analog channels.
@@ -754,7 +752,7 @@ namespace DRAVEVIO.PCM.DRCON
             }
             else if (channelCounter == 4)
             {                
-                decodeDigitalSample((int)(Int16.Parse(str, NumberStyles.HexNumber)));
+                decodeDigitalSample(Int16.Parse(str, NumberStyles.HexNumber));
             }
             channelCounter++;
             // Wraps after five values so the next block starts again at analog channel 0.
@@ -791,11 +789,11 @@ namespace DRAVEVIO.PCM.DRCON
 
             try
             {
-                PCMToolMessage pcmFTMessage = new PCMToolMessage("Uploading disturbance recordings. This " +
-                                                "may take minutes.",
-                                                DRAVEVIO.PCM.Utility.Logging.Category.Info,
-                                                "",
-                                                State.NavigatorStructureObject.ToString());
+                new PCMToolMessage("Uploading disturbance recordings. This " +
+                                   "may take minutes.",
+                                   DRAVEVIO.PCM.Utility.Logging.Category.Info,
+                                   "",
+                                   State.NavigatorStructureObject.ToString());
             }
             catch { }
             
@@ -976,8 +974,7 @@ namespace DRAVEVIO.PCM.DRCON
 
         private bool IsParentVLDialup(IPCMNavigatorStructureObject selectedNso)
         {            
-            bool ret = false;
-            return ret;
+            return false;
         }
         #endregion
 
