@@ -396,52 +396,52 @@ namespace DRAVEVIO.PCM.DRCON
                 rASerie.TrigChannel = comtrade.TriggeringChannelA.ToString();
 
 
-            Decimal ttiv;
-            Decimal per;
-            Decimal pret = 100 - int.Parse((string)parameterTable["000V240"]);
-            Int32 psi = Convert.ToInt32(parameterTable["000M011"].ToString());
-            Int32 sf = Convert.ToInt32(parameterTable["000M019"].ToString());
-            Decimal ttir = 0;
+            Decimal postTriggerTime;
+            Decimal preTriggerTime;
+            Decimal preTriggerPercent = 100 - int.Parse((string)parameterTable["000V240"]);
+            Int32 samplesPerRecording = Convert.ToInt32(parameterTable["000M011"].ToString());
+            Int32 systemFrequency = Convert.ToInt32(parameterTable["000M019"].ToString());
+            Decimal totalRecordingTime = 0;
             
             // Same derivation as in decodeInformation: samples per recording over system frequency
             // gives the total time in seconds; a zero frequency throws DivideByZeroException.
-            ttir = Convert.ToDecimal(psi) / Convert.ToDecimal(sf);
-            per = (pret / 100) * ttir;
+            totalRecordingTime = Convert.ToDecimal(samplesPerRecording) / Convert.ToDecimal(systemFrequency);
+            preTriggerTime = (preTriggerPercent / 100) * totalRecordingTime;
             
-            rASerie.TotalRecordingTime = ttir.ToString();
-            rASerie.PreTriggeringTime = per.ToString();
+            rASerie.TotalRecordingTime = totalRecordingTime.ToString();
+            rASerie.PreTriggeringTime = preTriggerTime.ToString();
 
             // Post-trigger time is 000V240 percent of the total, for example 80 / 100 * 10 s = 8
             // s, so pre and post always add up to the total.
-            ttiv = Convert.ToDecimal(parameterTable["000V240"].ToString()) / 100 * ttir;
-            rASerie.PostTriggeringTime = ttiv.ToString();
+            postTriggerTime = Convert.ToDecimal(parameterTable["000V240"].ToString()) / 100 * totalRecordingTime;
+            rASerie.PostTriggeringTime = postTriggerTime.ToString();
 
             // Must run after readInformationReady, because aCount and dCount, which pick the
             // channel parameters to read, are set there.
             readChannelInformation();            
 
-            string td = "EMPTY";
+            string caption = "EMPTY";
             IPCMNavigatorStructureObject station;
             try
             {
                 if ((station = GetParentNso(state.NavigatorStructureObject, DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.SubstationConfig)) != null)
-                    td = station.Caption;
+                    caption = station.Caption;
             }
             catch { }
-            rASerie.StationId = td;
+            rASerie.StationId = caption;
 
-            td = "EMPTY";
+            caption = "EMPTY";
             IPCMNavigatorStructureObject iedMP;
             try
             {
                 if ((iedMP = GetParentNso(state.NavigatorStructureObject, DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.IEDMP200MConfig)) != null)
-                    td = iedMP.Caption;
-                if (td == "EMPTY")
+                    caption = iedMP.Caption;
+                if (caption == "EMPTY")
                     if ((iedMP = GetParentNso(state.NavigatorStructureObject, DRAVEVIO.PCM.Data.EnumTypes.DataStructureObjectType.IEDConfig)) != null)
-                        td = iedMP.Caption;
+                        caption = iedMP.Caption;
             }
             catch { }
-            rASerie.IEDName = td;
+            rASerie.IEDName = caption;
 
             recordingInformationCollection.Add(rASerie);
             
@@ -641,25 +641,25 @@ namespace DRAVEVIO.PCM.DRCON
 
                 comtrade.TriggerPointTimeStamp = ts;
 
-                Decimal per;
-                Decimal pret = 100 - int.Parse((string)parameterTable["000V240"]);
-                Int32 psi = Convert.ToInt32(parameterTable["000M011"].ToString());
-                Int32 sf = Convert.ToInt32(parameterTable["000M019"].ToString());
-                Decimal ttir = 0;
+                Decimal preTriggerTime;
+                Decimal preTriggerPercent = 100 - int.Parse((string)parameterTable["000V240"]);
+                Int32 samplesPerRecording = Convert.ToInt32(parameterTable["000M011"].ToString());
+                Int32 systemFrequency = Convert.ToInt32(parameterTable["000M019"].ToString());
+                Decimal totalRecordingTime = 0;
                 
                 // Total recording time in seconds is the sample count from 000M011 divided by the
                 // system frequency from 000M019, for example 500 / 50 = 10 s.
-                ttir = Convert.ToDecimal(psi) / Convert.ToDecimal(sf);
+                totalRecordingTime = Convert.ToDecimal(samplesPerRecording) / Convert.ToDecimal(systemFrequency);
                 // Pre-trigger time is the remaining percentage of the total; with 000V240 at 80
                 // the pre-trigger share is 20 %, so 0.2 * 10 s = 2 s.
-                per = (pret / 100) * ttir;
+                preTriggerTime = (preTriggerPercent / 100) * totalRecordingTime;
                 
                 
                 TimeStamp newTime;
                 newTime = ts.Clone();
                 // The first sample's time is the trigger time minus the pre-trigger time, so the
                 // data start 2 s before the trigger in the example above.
-                newTime.subtract(per);
+                newTime.subtract(preTriggerTime);
 
                 comtrade.DataValueTimeStamp = newTime;
             }

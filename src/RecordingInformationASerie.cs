@@ -319,8 +319,8 @@ namespace DRAVEVIO.PCM.DRCON
 			System.Data.DataRow dataRow = null;
 			// The filter is built from the integer field, so identity 7 gives
 			// "RecordingIdentity=7".
-			string selectOthers = "RecordingIdentity=" + recordingIdentity;
-			System.Data.DataRow[] rows = dataTable.Select(selectOthers);
+			string identityFilter = "RecordingIdentity=" + recordingIdentity;
+			System.Data.DataRow[] rows = dataTable.Select(identityFilter);
 			if (rows.Length > 0)
 				dataRow = rows[0];
 			else
